@@ -81,4 +81,13 @@ namespace Thorlabs.Device.Plugin.Common
         stop,
         running
     }
+
+    /// <summary>
+    /// 序列模式; saved as its number in the settings file.
+    /// </summary>
+    public enum SeqMode
+    {
+        Single,
+        Cycle
+    }
 }

@@ -13,7 +13,7 @@ using Thorlabs.Device.Plugin.Localization;
 using Thorlabs.Device.Plugin.Model;
 using Thorlabs.Device.Shared;
 using Thorlabs.Device.Plugin.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using Microsoft.Win32;
 using System.Security.AccessControl;

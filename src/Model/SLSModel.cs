@@ -1,16 +1,13 @@
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Prism.Events;
 using Prism.Mvvm;
 using System;
 using System.Threading.Tasks;
 using Thorlabs.Device.Plugin.Common;
 using Thorlabs.Device.Plugin.Event;
-using Thorlabs.Device.Plugin.Interface.DataService;
-using Thorlabs.Device.Plugin.Interface.Model;
 using Thorlabs.Device.Plugin.Localization;
 using Thorlabs.Device.Plugin.ViewModel;
-using Thorlabs.Device.Shared.ViewModel;
 
 namespace Thorlabs.Device.Plugin.Model
 {

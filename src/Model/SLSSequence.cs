@@ -6,7 +6,7 @@ namespace Thorlabs.Device.Plugin.Model
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Prism.Events;
     using Prism.Mvvm;
     using Thorlabs.Device.Plugin.Common;

@@ -179,9 +179,7 @@ namespace Thorlabs.Device.Plugin.Model
         {
             get
             {
-                // Integer multiplication, so a duration above about 2147483 overflows before the
-                // result becomes a double.
-                return _duration * 1000;
+                return _duration * 1000.0;
             }
         }
 

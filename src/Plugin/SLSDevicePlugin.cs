@@ -6,8 +6,8 @@ using Thorlabs.Device.Shared.Common;
 using Thorlabs.Device.Plugin.Model;
 using System;
 using System.Collections.Generic;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.ServiceLocation;
+using Unity;
+using CommonServiceLocator;
 
 namespace Thorlabs.Device.Plugin.Plugin
 {
@@ -74,6 +74,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             localizationManager = LocalizationManager.GetInstance();
             // The result is null when the view's DataContext is not a MainContentViewModel.
             mainViewModel = ui.GetMainView().DataContext as ViewModel.MainContentViewModel;
+            mainViewModel.SetController(this);
         }
 
         public override void Connect(string id)
@@ -133,9 +134,8 @@ namespace Thorlabs.Device.Plugin.Plugin
         {
             var devs = GetAvailableDevices();
             devices = string.Join(";", devs.Select(d => d.SerialNumber));
-            // This returns the length of the joined string, not the device count. For example,
-            // serials "A1" and "B2" give "A1;B2" and 5, and no devices give 0.
-            return devices.Length;
+            // For example, serials "A1" and "B2" give "A1;B2" and 2.
+            return devs.Length;
 
         }
 
@@ -153,7 +153,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             {
                 // The list alternates serial number and info text. Trailing nulls are trimmed, and
                 // entries starting with a null are dropped.
-                var deviceInfoLists = deviceInfos.TrimEnd('\0').Split(',').Where(info => !info.StartsWith("\0")).ToList();
+                var deviceInfoLists = deviceInfos.TrimEnd('\0').Split(',').Where(info => !info.StartsWith("\0", StringComparison.Ordinal)).ToList();
                 if (deviceInfoLists.Count > 1)
                 {
 

@@ -68,6 +68,15 @@ namespace Thorlabs.Device.Plugin.Plugin
                     case "GetDarkMode":
                         returnValue = Convert.ToDouble(dataService.GetDarkMode());
                         break;
+                    case "GetDeviceState":
+                        returnValue = Convert.ToDouble(dataService.GetDeviceState());
+                        break;
+                    case "GetOperationMode":
+                        returnValue = Convert.ToDouble(dataService.GetOperationMode());
+                        break;
+                    case "GetWheelStatus":
+                        returnValue = Convert.ToDouble(dataService.GetWheelStatus());
+                        break;
                     default:
                         returnValue = 0.0;
                         break;
@@ -118,6 +127,12 @@ namespace Thorlabs.Device.Plugin.Plugin
                         break;
                     case "SetSequenceStatus":
                         dataService.SetSequenceStatus((Seq)(int)paramValue);
+                        break;
+                    case "SetDarkMode":
+                        dataService.SetDarkMode((DarkControl)(int)paramValue);
+                        break;
+                    case "SetErrorLEDStatus":
+                        dataService.SetErrorLEDStatus((Led)(int)paramValue);
                         break;
                 }
             }

@@ -1,5 +1,5 @@
 #region USING
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -7,23 +7,18 @@ using System;
 using System.Collections.Generic;
 using System.Timers;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Data;
 using Thorlabs.Device.Plugin.Common;
 using Thorlabs.Device.Plugin.Event;
 using Thorlabs.Device.Plugin.Localization;
 using Thorlabs.Device.Plugin.Model;
 using Thorlabs.Device.Plugin.Plugin;
-using Thorlabs.Device.Shared.DelegatingService;
-using Thorlabs.Device.Shared.DTO;
 using Thorlabs.Device.Shared.Helper;
-using Thorlabs.Device.Shared.Model;
 using Thorlabs.Device.Shared.PoolingService;
-using Thorlabs.PluginInterfaces.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using System.Reflection;
 using System.Threading.Tasks;
-using Microsoft.Practices.Unity;
+using Unity;
 using Thorlabs.Device.Shared.Common;
 using System.Windows.Automation.Peers;
 using Thorlabs.Device.Shared.Service;
@@ -437,10 +432,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 DeviceReconnectService.Reconnect(
                        () =>
                        {
-                           // Reopens by serial number at 115200 baud; a positive handle counts as
-                           // success and replaces the stored one.
+                           // Reopens by serial number at 115200 baud; a handle of 0 or more counts
+                           // as success and replaces the stored one.
                            var handle = SLSCommandProvider.Open(_dataService.SerialNO, 115200, 10);
-                           if (handle > 0)
+                           if (handle >= 0)
                            {
                                _dataService.UpdateHandle(handle);
                                return true;
@@ -595,6 +590,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
         public bool IsConnected()
         {
             return (_dataService != null && _dataService.IsConnected);
+        }
+
+        /// <summary>
+        /// The hosted plug-in's controller, told when the device drops.
+        /// </summary>
+        public void SetController(SLSDevicePluginController controller)
+        {
+            _controller = controller;
         }
         #endregion
 

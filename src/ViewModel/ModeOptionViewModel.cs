@@ -1,7 +1,7 @@
 using Thorlabs.Device.Plugin.Common;
 using Thorlabs.Device.Plugin.Model;
 using Thorlabs.Device.Shared.Service;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using Thorlabs.Device.Plugin.Event;
 using Telerik.Windows.Controls;
@@ -82,9 +82,5 @@ namespace Thorlabs.Device.Plugin.ViewModel
             }
         }
             
-    }
-
-    public enum DarkMode  {
-        Normal,On, Off
     }
 }

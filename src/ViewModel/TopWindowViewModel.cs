@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -233,10 +233,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         _dataService.SetPowerIntensity(power);
 
                         bool isShutterOn = XmlConvert.ToBoolean(normal.Attributes["IsShutterOn"].Value.ToLower());
-                        _dataService.SetShutterStatus(isShutterOn ? Shutter.BEAM_OPEN : Shutter.BEAM_CLOSE);
+                        _dataService.SetShutterStatus(isShutterOn ? Shutter.Open : Shutter.Close);
 
                         bool isLightOn = XmlConvert.ToBoolean(normal.Attributes["IsLightOn"].Value.ToLower());
-                        _dataService.SetLampStatus(isLightOn ? Light.ON : Light.OFF);
+                        _dataService.SetLampStatus(isLightOn ? Light.On : Light.Off);
 
                         bool isAnalogInActive = XmlConvert.ToBoolean(normal.Attributes["IsAnalogInActive"].Value.ToLower());
                         bool isShutterInActive = XmlConvert.ToBoolean(normal.Attributes["IsShutterInActive"].Value.ToLower());
