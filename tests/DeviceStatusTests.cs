@@ -36,6 +36,7 @@ namespace Thorlabs.Device.Plugin.Tests
             Assert.Equal(SLSDataService.ERROR, other.TryOpenDevice("SIM00003"));
             Assert.Equal("", other.SerialNO);
             Assert.False(other.IsConnected);
+            Assert.Equal(-1, SLSCommandProvider.GetHandle("SIM00002"));
         }
 
         [Fact]
