@@ -527,7 +527,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 else
                 {
                     Disconnect(false);
-                    _controller?.DeviceDropped(_dataService.SerialNO);
+                    _controller?.DeviceDropped(_serialNumber);
                 }
             }
         }
