@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using CommonServiceLocator;
 using Prism.Events;
@@ -66,6 +67,18 @@ namespace Thorlabs.Device.Plugin.Tests
             Assert.False(model.IsLightOn);
             Assert.False(model.IsAnalogInActive);
             Assert.True(model.IsShutterInActive);
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                model.UpdateStatus();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(dataService.GetLampTemperature(), model.BulbTemperature, 1);
         }
 
         [Fact]

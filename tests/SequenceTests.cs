@@ -47,6 +47,11 @@ namespace Thorlabs.Device.Plugin.Tests
             Assert.Equal(2, sequence.Items.Count);
             Assert.DoesNotContain(second, sequence.Items);
             Assert.Equal(new[] { 0, 1 }, sequence.Items.Select(i => (int)i.Index));
+
+            sequence.Add(false);
+            sequence.SelectedItem = null;
+            sequence.Add(false);
+            Assert.Equal(2, sequence.Items.Count(i => i.LightItem == Light.Off));
         }
 
         [Fact]

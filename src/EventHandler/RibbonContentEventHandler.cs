@@ -105,18 +105,19 @@ namespace Thorlabs.Device.Plugin.EventHandler
             if (!HasWritePrivilege(filepath))
                 return 1;
 
-            // FileMode.Create truncates an existing file before serialization starts.
-            using (FileStream fs = new FileStream(sfd.FileName, FileMode.Create))
+            // FileMode.Create truncates an existing file before serialization starts. Opening
+            // is inside the try, so a read-only or locked file is reported as 1 too.
+            try
             {
-                try
+                using (FileStream fs = new FileStream(sfd.FileName, FileMode.Create))
                 {
                     serializer.Serialize(fs, profile);
                 }
-                catch (Exception)
-                {
-                    return 1;
+            }
+            catch (Exception)
+            {
+                return 1;
 
-                }
             }
 
             // The folder is remembered only after a successful write.
@@ -165,23 +166,23 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 return -1;
             }
 
-            using (FileStream fs = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+            try
             {
-                try
+                using (FileStream fs = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     // DTDs are prohibited and no resolver is set, so a file with a DOCTYPE throws
-                    // here and is reported as 1.
+                    // here and is reported as 1, as is a file that cannot be opened.
                     XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     using (XmlReader reader = XmlReader.Create(fs, settings))
                     {
                         profile = (DeviceProfileModel)serializer.Deserialize(reader);
                     }
                 }
-                catch (Exception)
-                {
-                    profile = null;
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                profile = null;
+                return 1;
             }
 
             folder = ofd.FileName.Substring(0, ofd.FileName.LastIndexOf('\\'));
@@ -211,8 +212,9 @@ namespace Thorlabs.Device.Plugin.EventHandler
         }
 
         /// <summary>
-        /// Returns false for a null or missing folder. Otherwise true only if some ACL rule allows
-        /// Write and none denies it; a single Deny wins.
+        /// Returns false for a null or missing folder. Otherwise true only if some ACL rule for the
+        /// current user or one of its groups allows Write and none of them denies it; a single
+        /// Deny wins.
         /// </summary>
         private bool HasWritePrivilege(string dirpath)
         {
@@ -234,7 +236,8 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 return false;
 
             //Checking Rates
-            var rules = access.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)).Cast<FileSystemAccessRule>().Where(rule => (int)(FileSystemRights.Write & rule.FileSystemRights) == (int)FileSystemRights.Write);
+            var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
+            var rules = access.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)).Cast<FileSystemAccessRule>().Where(rule => (identity.User.Equals(rule.IdentityReference) || identity.Groups.Contains(rule.IdentityReference)) && (int)(FileSystemRights.Write & rule.FileSystemRights) == (int)FileSystemRights.Write);
             foreach (FileSystemAccessRule rule in rules)
             {
                 switch (rule.AccessControlType)

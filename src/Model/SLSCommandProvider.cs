@@ -138,7 +138,7 @@ namespace Thorlabs.Device.Plugin.Model
         /// <param name="sn">serial number.</param>
         /// <returns>-1: error, 0: success.</returns>
         [DllImport(LibraryPath, EntryPoint = "GetSerialNumber", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int GetSerialNumber(int hdl, ref byte[] sn);
+        public static extern int GetSerialNumber(int hdl, byte[] sn);
 
         /// <summary>
         /// Get Status.

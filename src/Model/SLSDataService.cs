@@ -59,8 +59,8 @@ namespace Thorlabs.Device.Plugin.Model
 
         /// <summary>
         /// Any open device is closed first so its handle is not overwritten. Opens at 115200 baud
-        /// with timeout 10. Any exception, including a malformed ID reply, gives ERROR with
-        /// SerialNO cleared.
+        /// with timeout 10. Any exception, including a malformed ID reply, gives ERROR with the
+        /// device closed again and SerialNO cleared.
         /// </summary>
         public override int TryOpenDevice(string serialNo)
         {
@@ -93,6 +93,7 @@ namespace Thorlabs.Device.Plugin.Model
             catch (Exception ex)
             {
                 Shared.Helper.LogHelper.Error(ex.Message);
+                TryCloseDevice();
                 this.SerialNO = "";
                 return ERROR;
             }
@@ -121,7 +122,7 @@ namespace Thorlabs.Device.Plugin.Model
 
         /// <summary>
         /// When not connected this does nothing and returns SUCCESS. The versions and serial are
-        /// cleared only after a close that does not throw.
+        /// cleared only after a close that does not throw; a close that throws gives ERROR.
         /// </summary>
         public override int TryCloseDevice()
         {
@@ -143,6 +144,7 @@ namespace Thorlabs.Device.Plugin.Model
                 catch (Exception ex)
                 {
                     Shared.Helper.LogHelper.Error(ex.Message);
+                    return ERROR;
                 }
             }
             return SUCCESS;
@@ -255,7 +257,7 @@ namespace Thorlabs.Device.Plugin.Model
         public byte[] GetSerialNumber()
         {
             byte[] sn = new byte[4];
-            if (0 != this.Invoke(() => SLSCommandProvider.GetSerialNumber(deviceHandle, ref sn)))
+            if (0 != this.Invoke(() => SLSCommandProvider.GetSerialNumber(deviceHandle, sn)))
             {
                 throw new Exception("Get SerialNumber Failed");
             }

@@ -3,6 +3,7 @@ using Unity;
 using Prism.Events;
 using Prism.Mvvm;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Thorlabs.Device.Plugin.Common;
 using Thorlabs.Device.Plugin.Event;
@@ -133,18 +134,18 @@ namespace Thorlabs.Device.Plugin.Model
                     value = Math.Round(value, 1);  // round to 0.1
                     value = value > MaxPower ? MaxPower : value;
                     value = value < MinPower ? MinPower : value;
-                    Task.Factory.StartNew(() =>
-                    {
-                        _dataService.SetPowerIntensity(value);
-                        // Clears the busy flag and status text after the send completes, even if
-                        // the adjusting message published below arrives later.
-                        IsBusyIndicatorVisible = false;
-                        _eventAggregator.GetEvent<UpdateStatusEvent>().Publish(string.Empty);
-                    });
                     if (!_sequenceRunning)
                     {
                         _eventAggregator.GetEvent<UpdateStatusEvent>().Publish(_localizationService.GetLocalizationString<PluginLocalizationKey>(PluginLocalizationKey.PowerAdjustingInfo));
                     }
+                    Task.Factory.StartNew(() =>
+                    {
+                        _dataService.SetPowerIntensity(value);
+                        // Clears the busy flag and status text after the send completes; the
+                        // adjusting message is published above, before the send starts.
+                        IsBusyIndicatorVisible = false;
+                        _eventAggregator.GetEvent<UpdateStatusEvent>().Publish(string.Empty);
+                    });
                 }
             }
         }
@@ -499,7 +500,7 @@ namespace Thorlabs.Device.Plugin.Model
             UpdateControlMode(int.Parse(statusArray[1]));
             UpdateLightState(int.Parse(statusArray[0]), SequenceRunning);
             UpdateShutterState(int.Parse(statusArray[3]), SequenceRunning);
-            UpdateTemperature(double.Parse(statusArray[8]), double.Parse(statusArray[9]));
+            UpdateTemperature(double.Parse(statusArray[8], CultureInfo.InvariantCulture), double.Parse(statusArray[9], CultureInfo.InvariantCulture));
             // The device reports power in tenths of a percent; for example 523 becomes 52.3.
             UpdatePowerIntensity(double.Parse(statusArray[7]) / 10);
             return UpdateSequenceStatus(int.Parse(statusArray[4]));

@@ -378,7 +378,7 @@ namespace Thorlabs.Device.Plugin.Model
                 }
                 SeqItem item = new SeqItem { Index = (ushort)(index + 1), Power = 50, Duration = 5 };
                 item.ShutterItem = Shutter.Close;
-                item.LightItem = Light.On;
+                item.LightItem = light ? Light.On : Light.Off;
                 _items.Insert(index + 1, item);
                 this.SelectedItem = item;
             }
@@ -389,7 +389,7 @@ namespace Thorlabs.Device.Plugin.Model
                 ushort index = (ushort)_items.Count;
                 SeqItem item = new SeqItem { Index = index, Power = 50, Duration = 5 };
                 item.ShutterItem = Shutter.Close;
-                item.LightItem = Light.On;
+                item.LightItem = light ? Light.On : Light.Off;
                 _items.Add(item);
                 this.SelectedItem = item;
             }
@@ -743,9 +743,11 @@ namespace Thorlabs.Device.Plugin.Model
 
             try
             {
-                IsPause = true;
-                // Reset makes the next WaitOne in the worker block until Continue calls Set.
+                // Reset comes first, so a signal left from an earlier Continue is cleared before
+                // the worker can see IsPause and WaitOne; the WaitOne then blocks until Continue
+                // calls Set.
                 pauseEvent.Reset();
+                IsPause = true;
             }
             catch 
             {

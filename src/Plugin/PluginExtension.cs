@@ -111,6 +111,8 @@ namespace Thorlabs.Device.Plugin.Plugin
                         ThorlabsProduct.InstallDirectory = path;
                     }
                 }
+                clientKey?.Dispose();
+                hklm.Dispose();
 
             }
         }

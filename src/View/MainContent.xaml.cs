@@ -197,7 +197,7 @@ namespace Thorlabs.Device.Plugin.View
                         var items = new StreamReader(stream).ReadToEnd().Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(v => SeqItem.FromCsv(v)).ToList();
                         // Indexes are renumbered from 0 in file order, replacing any step numbers
                         // read from the file.
-                        for (ushort i = 0; i < items.Count; i++) items[i].Index = i;
+                        for (int i = 0; i < items.Count; i++) items[i].Index = (ushort)i;
                         // At most 1024 steps are kept; extra rows are dropped after indexing, so
                         // the kept indexes stay 0..1023.
                         if (items.Count > 1024)

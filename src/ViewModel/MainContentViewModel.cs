@@ -321,12 +321,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
         /// <summary>
         /// Refuses to start if any item's power is below the device minimum; the check covers all
-        /// items before any of them runs. With no items, Start is called directly.
+        /// items before any of them runs, and a refusal stops the device's sequence and the status
+        /// again. With no items, Start is called directly.
         /// </summary>
         private async Task AStartSeq() {
             foreach (var item in _slsSequence.Items) {
                 if (item.Power < _slsDevice.MinPower) {
                     raiseAlert();
+                    StopSeqCommand.Execute();
                     return;
                 }
             }
@@ -556,16 +558,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private bool _isDisconnecting = false;
 
         /// <summary>
-        /// Handlers are removed before the polling service is stopped and disposed. Calling this
-        /// twice only repeats TryCloseDevice, since the polling service is null by then.
+        /// Handlers are removed before the polling service is stopped and disposed; the reconnect
+        /// handlers also when Connect failed before polling was created. Calling this twice only
+        /// repeats the removal and TryCloseDevice, since the polling service is null by then.
         /// </summary>
         private void CloseDevice()
         {
+            DeviceReconnectService.PreviewReconnect -= DeviceReconnectService_PreviewReconnection;
+            DeviceReconnectService.Reconnected -= DeviceReconnectService_Reconnectioned;
             if (_pollingService != null)
             {
                 _pollingService.PollingExecuteEvent -= PollingExecuteEvent;
-                DeviceReconnectService.PreviewReconnect -= DeviceReconnectService_PreviewReconnection;
-                DeviceReconnectService.Reconnected -= DeviceReconnectService_Reconnectioned;
                 _pollingService.Stop();
                 _pollingService.Dispose();
                 _pollingService = null;

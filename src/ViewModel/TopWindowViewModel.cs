@@ -128,8 +128,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                     xEleNormalAttribute = xmlDocument.CreateAttribute("Power");
                     // Power is written with a trailing "%", for example "50%". Load trims '%'
-                    // before parsing, so the two sides must change together.
-                    xEleNormalAttribute.Value = _slsDevice.Power.ToString()+"%";
+                    // before parsing, so the two sides must change together. XmlConvert writes
+                    // the invariant form that load's XmlConvert reads, whatever the culture.
+                    xEleNormalAttribute.Value = XmlConvert.ToString(_slsDevice.Power)+"%";
                     xEleNormal.Attributes.Append(xEleNormalAttribute);
 
                     xmlDoc.AppendChild(xEleNormal);
@@ -155,7 +156,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         xEleItem.Attributes.Append(xEleItemAttribute);
 
                         xEleItemAttribute = xmlDocument.CreateAttribute("Power");
-                        xEleItemAttribute.Value = seqItem.Power.ToString() + "%";
+                        xEleItemAttribute.Value = XmlConvert.ToString(seqItem.Power) + "%";
                         xEleItem.Attributes.Append(xEleItemAttribute);
 
                         xEleItemAttribute = xmlDocument.CreateAttribute("IsShutterOpen");
@@ -209,14 +210,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 }
 
                 XmlDocument xmlDoc = new XmlDocument();
-                // This parse runs outside the task's try block, so a file that is not well-formed
-                // XML throws from the command and shows no alert.
-                xmlDoc.Load(dialog.FileName);
-
-
-                // This is null when the file has no sls/Normal element. Reading its attributes
-                // inside the task then throws, and the error goes to the log and the alert.
-                var normal = xmlDoc.SelectSingleNode("sls/Normal");
 
                 // Device calls run off the UI thread, so the alert below has to go back through
                 // the dispatcher.
@@ -225,6 +218,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     try
                     {
                         _slsDevice.IsBusyIndicatorVisible = true;
+                        // The parse runs inside the try, so a file that is not well-formed XML
+                        // goes to the log and the alert.
+                        xmlDoc.Load(dialog.FileName);
+
+                        // This is null when the file has no sls/Normal element. Reading its
+                        // attributes below then throws, and the error goes to the log and the
+                        // alert.
+                        var normal = xmlDoc.SelectSingleNode("sls/Normal");
                         // Control mode 0 is set before power, shutter and lamp are sent. The saved
                         // mode is applied only after them.
                         _dataService.SetControlMode(0);
