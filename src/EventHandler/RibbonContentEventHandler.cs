@@ -237,7 +237,7 @@ namespace Thorlabs.Device.Plugin.EventHandler
 
             //Checking Rates
             var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
-            var rules = access.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)).Cast<FileSystemAccessRule>().Where(rule => (identity.User.Equals(rule.IdentityReference) || identity.Groups.Contains(rule.IdentityReference)) && (int)(FileSystemRights.Write & rule.FileSystemRights) == (int)FileSystemRights.Write);
+            var rules = access.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)).Cast<FileSystemAccessRule>().Where(rule => (identity.User.Equals(rule.IdentityReference) || identity.Groups.Contains(rule.IdentityReference)) && (FileSystemRights.Write & rule.FileSystemRights) == FileSystemRights.Write);
             foreach (FileSystemAccessRule rule in rules)
             {
                 switch (rule.AccessControlType)

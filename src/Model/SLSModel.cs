@@ -186,7 +186,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 if (_isLightOn != value)
                 {
-                    Light light = (Light)(value ? 1 : 0);
+                    Light light = value ? Light.On : Light.Off;
                     _dataService.SetLampStatus(light);
                     if (SequenceRunning)
                     {
@@ -208,7 +208,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 if (_isShutterOn != value)
                 {
-                    Shutter shutter = (Shutter)(value ? 1 : 0);
+                    Shutter shutter = value ? Shutter.Open : Shutter.Close;
                     _dataService.SetShutterStatus(shutter);
                     if (SequenceRunning)
                     {

@@ -43,19 +43,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
         /// </summary>
         private void GetDarkMode()
         {
-            var res = _dataService.GetDarkMode();
-            if (res == (int)DarkMode.Normal) {
+            var darkControl = _dataService.GetDarkMode();
+            if (darkControl == (int)DarkControl.disable) {
                 dark = DarkMode.Normal;
                 return;
             }
-            if (res == (int)DarkMode.On)
+            if (darkControl == (int)DarkControl.enable)
             {
-                var lr = _dataService.GetErrorLEDStatus();
-                if (lr == 1)
+                var ledStatus = _dataService.GetErrorLEDStatus();
+                if (ledStatus == (int)Led.enable)
                 {
                     dark = DarkMode.On; return;
                 }
-                if (lr == 0)
+                if (ledStatus == (int)Led.disable)
                 {
                     dark = DarkMode.Off; return;
                 }
