@@ -48,7 +48,7 @@ namespace Thorlabs.Device.Plugin.Model
         /// <summary>
         /// max size of the sequence
         /// </summary>
-        private const int MaxSize = 1024;
+        public const int MaxSize = 1024;
 
         /// <summary>
         /// The modelList
@@ -370,8 +370,7 @@ namespace Thorlabs.Device.Plugin.Model
                 // Inserting after the selected item shifts every later item up by one, so their
                 // Index values are rewritten before the insert. For example, with the selection at
                 // position 2, the item at 3 becomes 4 and the new item takes 3.
-                int index = 0;
-                index = this._items.IndexOf(this._selectedItem);
+                int index = this._items.IndexOf(this._selectedItem);
                 for (int i = index + 1; i < _items.Count; ++i)
                 {
                     _items[i].Index = (ushort)(i + 1);
@@ -816,7 +815,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 return;
             }
-            int SequenceMode;
+            Light previousLight;
 
             // A lamp-off step that follows a lamp-on step, or that starts the list, gets the
             // larger minimum, and its Duration is raised to at least that value. Later consecutive
@@ -824,7 +823,7 @@ namespace Thorlabs.Device.Plugin.Model
             // of 1, 5, 1 and 1 with the default values.
             if (Items[0].LightItem == Light.Off)
             {
-                SequenceMode = (int)Light.Off;
+                previousLight = Light.Off;
                 Items[0].Minduration = AbnormalMinduration;
                 if (Items[0].Duration < AbnormalMinduration)
                 {
@@ -833,13 +832,13 @@ namespace Thorlabs.Device.Plugin.Model
             }
             else
             {
-                SequenceMode = (int)Light.On;
+                previousLight = Light.On;
                 Items[0].Minduration = NormalMinduration;
             }
 
             for (int i = 1; i < Items.Count; i++)
             {
-                if (Items[i].LightItem == Light.Off && SequenceMode == (int)Light.On)
+                if (Items[i].LightItem == Light.Off && previousLight == Light.On)
                 {
                     Items[i].Minduration = AbnormalMinduration;
                     if (Items[i].Duration < AbnormalMinduration)
@@ -847,13 +846,13 @@ namespace Thorlabs.Device.Plugin.Model
                         Items[i].Duration = AbnormalMinduration;
                     }
 
-                    SequenceMode = (int)Light.Off;
+                    previousLight = Light.Off;
                 }
                 else
                 {
                     if (Items[i].LightItem == Light.On)
                     {
-                        SequenceMode = (int)Light.On;
+                        previousLight = Light.On;
                     }
 
                     Items[i].Minduration = NormalMinduration;

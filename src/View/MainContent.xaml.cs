@@ -130,8 +130,6 @@ namespace Thorlabs.Device.Plugin.View
                     using (var _out = saveFileDlg.OpenFile())
                     {
                         var stream = new MemoryStream();
-                        var options = new GridViewCsvExportOptions();
-                        options.ShowColumnHeaders = true;
                         sequenceGrid.Export(stream,
                             new GridViewCsvExportOptions
                             {
@@ -200,8 +198,8 @@ namespace Thorlabs.Device.Plugin.View
                         for (int i = 0; i < items.Count; i++) items[i].Index = (ushort)i;
                         // At most 1024 steps are kept; extra rows are dropped after indexing, so
                         // the kept indexes stay 0..1023.
-                        if (items.Count > 1024)
-                            items.RemoveRange(1024, items.Count - 1024);
+                        if (items.Count > SLSSequence.MaxSize)
+                            items.RemoveRange(SLSSequence.MaxSize, items.Count - SLSSequence.MaxSize);
 
                         _vm.SLSSequence.AddSequence(items);
                         // The duration scale, add/delete availability and load state are refreshed
@@ -278,9 +276,9 @@ namespace Thorlabs.Device.Plugin.View
             var width = !double.IsNaN(Application.Current.MainWindow.Width) ? Application.Current.MainWindow.Width : SystemParameters.WorkArea.Width;
             // The slider grows one-for-one with window width beyond 800, starting from 220. For
             // example, a 1000-wide window gives 420; anything below 730 is clamped to 150.
-            var ewVar = 220 + width - 800;
+            var sliderWidth = 220 + width - 800;
             
-            InnerSlider.Width = ewVar > 150 ? ewVar : 150;
+            InnerSlider.Width = sliderWidth > 150 ? sliderWidth : 150;
         }
 
         private void RadButton_Click(object sender, RoutedEventArgs e)
