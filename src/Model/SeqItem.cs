@@ -65,8 +65,7 @@ namespace Thorlabs.Device.Plugin.Model
             // current value is 0.1.
             set
             {
-                double dv = ValueRound(value, 1);
-                float v = (float)dv;
+                float v = (float)ValueRound(value, 1);
                 if (_power != v)
                 {
                     if (v < 0.1)
@@ -236,8 +235,7 @@ namespace Thorlabs.Device.Plugin.Model
                 string[] contents = csvLine.Split(',');
                 SeqItem item = new SeqItem();
                 item.Index = Convert.ToUInt16(contents[0]);
-                float pv = Convert.ToSingle(contents[1].Trim(new char[] { '%' }));
-                item.Power = pv;
+                item.Power = Convert.ToSingle(contents[1].Trim(new char[] { '%' }));
                 item.LightItem = (Light)System.Enum.Parse(typeof(Light), contents[2]);
                 item.ShutterItem = (Shutter)System.Enum.Parse(typeof(Shutter), contents[3]);
                 item.Duration = Convert.ToInt32(contents[4]);

@@ -151,11 +151,11 @@ namespace Thorlabs.Device.Plugin.Plugin
 
             // For "Material" this gives "ThorlabsMaterialStyles.xaml". The file must exist for
             // every theme name passed in, or loading throws.
-            uri = $"/Thorlabs.Device.Plugin;component/Styles/{"Thorlabs" + themeName}Styles.xaml";
+            uri = $"/Thorlabs.Device.Plugin;component/Styles/Thorlabs{themeName}Styles.xaml";
             dictionary = new ResourceDictionary() { Source = new Uri(uri, UriKind.RelativeOrAbsolute) };
             Application.Current.Resources.MergedDictionaries.Add(dictionary);
 
-            uri = $"/Telerik.Windows.Controls;component/Themes/FontResources.xaml";
+            uri = "/Telerik.Windows.Controls;component/Themes/FontResources.xaml";
             dictionary = new ResourceDictionary() { Source = new Uri(uri, UriKind.RelativeOrAbsolute) };
             Application.Current.Resources.MergedDictionaries.Add(dictionary);
         }

@@ -103,8 +103,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // The element and attribute names written here are the ones the load command
                     // reads back, so a rename must be made in both places.
                     XmlDocument xmlDocument = new XmlDocument();
-                    XmlElement xmlDoc = xmlDocument.CreateElement("sls");
-                    xmlDocument.AppendChild(xmlDoc);
+                    XmlElement xmlRoot = xmlDocument.CreateElement("sls");
+                    xmlDocument.AppendChild(xmlRoot);
 
                     XmlElement xEleNormal = xmlDocument.CreateElement("Normal");
 
@@ -133,7 +133,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     xEleNormalAttribute.Value = XmlConvert.ToString(_slsDevice.Power)+"%";
                     xEleNormal.Attributes.Append(xEleNormalAttribute);
 
-                    xmlDoc.AppendChild(xEleNormal);
+                    xmlRoot.AppendChild(xEleNormal);
 
                     XmlElement xEleMulti = xmlDocument.CreateElement("Sequence");
 
@@ -176,7 +176,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         xEleMulti.AppendChild(xEleItem);
                     }
 
-                    xmlDoc.AppendChild(xEleMulti);
+                    xmlRoot.AppendChild(xEleMulti);
                     // Any failure up to here is only logged, and no status message is published.
                     xmlDocument.Save(saveFileDialog.FileName);
 
